@@ -29,6 +29,21 @@ public class ClientKickstarter : MonoBehaviour
 
     private void Start()
     {
+        if (start_on_dummy)
+        {
+            StartCoroutine(startTest());
+            StartCoroutine(CoroutineKickstarterWatcher());
+        }
+        else
+        {
+            string url = Application.absoluteURL;
+            GameData.address = GetQueryParam(url, "address");
+            GameData.ownerId = GetQueryParam(url, "ownerId");
+            GameData.joinerId = GetQueryParam(url, "joinerId");
+            GameData.user_id = GetQueryParam(url, "user_id");
+            GameData.isDev = GetQueryParam(url, "isDev") == "true";
+            StartCoroutine(CoroutineUpdateGameData());
+        }
     }
 
     private void Update()
@@ -132,6 +147,10 @@ public class ClientKickstarter : MonoBehaviour
                     txtLoadingStatus.text = $"Reconnecting... Attempt {reconnectAttempts}/{MAX_RECONNECT_ATTEMPTS}";
                     yield return new WaitForSeconds(3);
                 }
+            }
+            else
+            {
+                break;
             }
         }
         loadingScreen.SetActive(false);

@@ -241,8 +241,8 @@ public class NetGameManager : NetworkBehaviour
         string winner = winnerKey == "master" ? GameData.betData.owner : GameData.betData.joiner;
         string winner_id = winnerKey == "master" ? GameData.betData.owner_id : GameData.betData.joiner_id;
 
-        int maseterScore_p = 0;
-        int clientScore_p = 0;
+        int maseterScore_p = masterScore;
+        int clientScore_p = clientScore;
 
         //finalize game data
         Dictionary<string, string> data = new Dictionary<string, string>();

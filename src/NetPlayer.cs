@@ -23,7 +23,7 @@ public class NetPlayer : NetworkBehaviour
         {
             playerType = PlayerType.Master;
             Shooter.master.player = this;
-            Shooter.master.swapButton.gameObject.SetActive(false);
+            Shooter.client.swapButton.gameObject.SetActive(false);
         }
 
         CmdSetPlayerType(playerType.ToString());

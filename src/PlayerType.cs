@@ -1,0 +1,5 @@
+public enum PlayerType
+{
+    Master = 0,
+    Client
+}
