@@ -16,7 +16,7 @@ public class CanvasGroupBlinker : MonoBehaviour
     void Update()
     {
         timer += Time.deltaTime;
-        float t = (Mathf.Sin(timer) + 1) * 0.5f; // Sine wave between 0 and 1
+        float t = (Mathf.Sin(timer * speed) + 1) * 0.5f; // Sine wave between 0 and 1
         canvasGroup.alpha = Mathf.Lerp(minOpacity, maxOpacity, t);
     }
 }

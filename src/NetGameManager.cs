@@ -275,6 +275,10 @@ public class NetGameManager : NetworkBehaviour
         {
             RpcProcessed();
         }
+        else
+        {
+            Debug.LogError("Finalizing game failed: " + www.error);
+        }
 
         Debug.Log("Processed game, quitting in 10 seconds...");
 

@@ -32,6 +32,9 @@ public class NetPlayer : NetworkBehaviour
     [Command]
     private void CmdSetPlayerType(string type)
     {
+        Shooter side = type == PlayerType.Master.ToString() ? Shooter.master : Shooter.client;
+        if (!System.Enum.IsDefined(typeof(PlayerType), type) || (side.player != null && side.player != this))
+            return; //an unknown type, or a side that another player holds
         SetPlayerType(type); //setting on the server
         RpcSetPlayerType(type); //the public method to enable everyone to run the set on their side
     }

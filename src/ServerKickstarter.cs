@@ -9,7 +9,7 @@ public class ServerKickstarter : MonoBehaviour
 {
     void Start()
     {
-        Debug.Log("Starting server with arguments: " + JsonUtility.ToJson(Environment.GetCommandLineArgs()));
+        Debug.Log("Starting server with arguments: " + string.Join(" ", Environment.GetCommandLineArgs()));
         // Get command line arguments
         string[] args = Environment.GetCommandLineArgs();
         // Parse arguments

@@ -25,7 +25,7 @@ public class WaitForGameEnd : MonoBehaviour
         {
             WWW www = new WWW(Constants.API_URL + "get_game_completed.php?address=" + GameData.address);
             yield return www;
-            response = www.text;
+            response = string.IsNullOrEmpty(www.error) ? www.text : "0";
             yield return new WaitForSeconds(1);
         }
 

@@ -215,7 +215,6 @@ namespace UnityEngine
     public static class JsonUtility
     {
         private static readonly JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true };
-        public static string ToJson(object obj) => JsonSerializer.Serialize(obj, obj.GetType(), options);
         public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, options);
     }
 

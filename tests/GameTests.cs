@@ -229,9 +229,12 @@ public class GameTests
     public void WaitForGameEndShowsTheEndOnceTheGameIsCompleted()
     {
         StartServer();
+        string api = Constants.API_URL;
+        Constants.API_URL = "http://127.0.0.1:9/"; // the poll fails: keep waiting
         Frames(2);
         Assert.True(Scene.waitForGameEnd.loading[0].activeSelf);
         Assert.False(Scene.waitForGameEnd.gameEnd[0].activeSelf);
+        Constants.API_URL = api;
         NetGameManager.instance.GameOver(PlayerType.Master);
         Frames(3);
         Assert.False(Scene.waitForGameEnd.loading[0].activeSelf);
@@ -251,6 +254,7 @@ public class GameTests
         Program.Main(new[] { "-url", Page + "UnknownBetAddress" });
         Assert.Contains("[LoadingStatus] Server error 500", output.ToString());
         Assert.Contains("Opponent abandoned the game", output.ToString());
+        Assert.Contains("Error: Finalizing game failed: 400", output.ToString());
         Assert.True(Application.quit);
     }
 
