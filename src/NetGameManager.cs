@@ -212,15 +212,15 @@ public class NetGameManager : NetworkBehaviour
 
     public void GameOver(PlayerType winner)
     {
-        if (gameOver == true)
+        if (gameOver)
             return;
 
-        SetStatusText("Player " + ((int)winner == 0 ? "1" : "2") + " wins!");
+        SetStatusText("Player " + (winner == PlayerType.Master ? "1" : "2") + " wins!");
         Debug.Log("Game Over " + winner);
 
         gameOver = true;
 
-        string winnerKey = ((int)winner == 0 ? "master" : "client");
+        string winnerKey = (winner == PlayerType.Master ? "master" : "client");
 
         StartCoroutine(CoroutineGameOver(winnerKey));
 
@@ -238,22 +238,19 @@ public class NetGameManager : NetworkBehaviour
 
     private IEnumerator CoroutineGameOver(string winnerKey)  //winnerKey != playerType
     {
-        string winner = winnerKey == "master" ? GameData.betData.owner : GameData.betData.joiner;
+        string winnerPublicKey = winnerKey == "master" ? GameData.betData.owner : GameData.betData.joiner;
         string winner_id = winnerKey == "master" ? GameData.betData.owner_id : GameData.betData.joiner_id;
-
-        int maseterScore_p = masterScore;
-        int clientScore_p = clientScore;
 
         //finalize game data
         Dictionary<string, string> data = new Dictionary<string, string>();
         data.Add("gameAddress", GameData.address);
-        data.Add("winnerPublicKey", winner);
+        data.Add("winnerPublicKey", winnerPublicKey);
         data.Add("winnerUsername", winner_id);
         data.Add("wager", (GameData.betData.wager * 100000000).ToString());
         data.Add("game_id", GameData.betData.id.ToString());
         data.Add("loserUsername", winnerKey == "master" ? GameData.betData.joiner_id : GameData.betData.owner_id);
-        data.Add("masterScore", maseterScore_p.ToString());
-        data.Add("clientScore", clientScore_p.ToString());
+        data.Add("masterScore", masterScore.ToString());
+        data.Add("clientScore", clientScore.ToString());
         data.Add("masterId", GameData.betData.owner_id);
         data.Add("clientId", GameData.betData.joiner_id);
 
@@ -282,7 +279,7 @@ public class NetGameManager : NetworkBehaviour
 
         Debug.Log("Processed game, quitting in 10 seconds...");
 
-        yield return new UnityEngine.WaitForSeconds(10);
+        yield return new WaitForSeconds(10);
 
         Application.Quit();
     }
