@@ -67,7 +67,7 @@ public class ClientKickstarter : MonoBehaviour
         if (FindObjectsOfType<NetPlayer>().Length == 0)
         {
             txtLoadingStatus.text = "Connection failed. Retrying...";
-            yield return new WaitForSeconds(3);
+            yield return new WaitForSeconds(RECONNECT_DELAY);
 
             SceneManager.LoadScene(0);
         }
@@ -145,7 +145,7 @@ public class ClientKickstarter : MonoBehaviour
                 if (reconnectAttempts < MAX_RECONNECT_ATTEMPTS)
                 {
                     txtLoadingStatus.text = $"Reconnecting... Attempt {reconnectAttempts}/{MAX_RECONNECT_ATTEMPTS}";
-                    yield return new WaitForSeconds(3);
+                    yield return new WaitForSeconds(RECONNECT_DELAY);
                 }
             }
             else
