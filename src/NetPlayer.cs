@@ -13,7 +13,7 @@ public class NetPlayer : NetworkBehaviour
 
         localPlayer = this;
 
-        if (GameData.isMaster != true)
+        if (!GameData.isMaster)
         {
             playerType = PlayerType.Client;
             Shooter.client.player = this;

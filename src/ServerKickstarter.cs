@@ -50,8 +50,8 @@ public class ServerKickstarter : MonoBehaviour
     private IEnumerator CoroutineUpdateGameData(string address)
     {
         GameData.address = address;
-        string BASE_URL = GameData.isDev ? Constants.VALIDATOR_URL_DEV : Constants.VALIDATOR_URL_PROD;
-        string url = BASE_URL + "fetchBet?address=" + address;
+        string baseUrl = GameData.isDev ? Constants.VALIDATOR_URL_DEV : Constants.VALIDATOR_URL_PROD;
+        string url = baseUrl + "fetchBet?address=" + address;
         WWW www = new WWW(url);
         yield return www;
         Debug.Log(url);
